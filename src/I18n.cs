@@ -36,7 +36,7 @@ namespace SolsaVia
 
         public static void LoadTranslations(string basePath)
         {
-            langDir = Path.Combine(basePath, @"Config\Languages");
+            langDir = Path.Combine(basePath, "Config", "Languages");
             if(!Directory.Exists(langDir))
                 langDir = @"C:\Teltano\AgroCAD\Interface\Languages";
 
