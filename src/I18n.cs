@@ -76,7 +76,7 @@ namespace SolsaVia
                 if (!File.Exists(language_path))
                     return false;
 
-                using (var fs = new FileStream(language_path, FileMode.Open))
+                using (var fs = new FileStream(language_path, FileMode.Open, FileAccess.Read))
                     load(fs);
 
                 return true;
@@ -90,6 +90,7 @@ namespace SolsaVia
 
         private static void load(Stream fileStream)
         {
+            dict.Clear();
             using (var sr = new StreamReader(fileStream, encoding))
             {
                 while (!sr.EndOfStream)
@@ -166,9 +167,11 @@ namespace SolsaVia
 
             string textoCorrigido = texto;
             // Reinterprets the text's system-codepage bytes as UTF-8 only when a character outside
-            // the allowed set appears.
+            // the allowed set appears and those bytes are valid UTF-8; otherwise the text is kept.
             if (DetectInvalidChars(texto))
                 textoCorrigido = Encoding.UTF8.GetString(Encoding.Default.GetBytes(texto));
+            if (textoCorrigido.IndexOf('\uFFFD') >= 0)
+                textoCorrigido = texto;
 
             return textoCorrigido;
         }

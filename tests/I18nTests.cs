@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -24,6 +25,19 @@ namespace SolsaVia
             return basePath;
         }
 
+        /// <summary>Sets or clears the immutable flag, which makes a file read-only even for root.</summary>
+        private static void Chattr(string flag, string path)
+        {
+            var info = new ProcessStartInfo("chattr");
+            info.ArgumentList.Add(flag);
+            info.ArgumentList.Add(path);
+            using (var process = Process.Start(info))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
         [Fact]
         public void LoadReadsLanguageFromSettingsAndTxtReturnsTexts()
         {
@@ -38,6 +52,18 @@ namespace SolsaVia
             Assert.Equal("diga \"oi\"", I18n.TXT("LOAD_QUOTE"));
             Assert.Equal("a\tb\nc", I18n.TXT("LOAD_ESCAPES"));
             Assert.Equal("", I18n.TXT("LOAD_MISSING"));
+
+            var strings = Path.Combine(I18n.langDir, "pt-BR", "str", "pt-BR.txt");
+            Chattr("+i", strings);
+            try
+            {
+                Assert.True(I18n.Load(), I18n.status);
+                Assert.Equal("Salvar (Ctrl+S)", I18n.TXT("LOAD_PARENS"));
+            }
+            finally
+            {
+                Chattr("-i", strings);
+            }
         }
 
         [Fact]
