@@ -110,11 +110,11 @@ namespace SolsaVia
                     if (lex.Length < 3 || lex[0].Trim().ToLowerInvariant() != "list")
                         continue;
 
-                    var joindKeyValues = JoinKeyValues(lex);
+                    var joinedKeyValues = JoinKeyValues(lex);
                     // Lines with one token or more than two are ignored; a repeated key keeps the
                     // last value read.
-                    if (joindKeyValues.Length == 2)
-                        dict[joindKeyValues[0]] = joindKeyValues[1];
+                    if (joinedKeyValues.Length == 2)
+                        dict[joinedKeyValues[0]] = joinedKeyValues[1];
                 }
             }
         }
